@@ -1,0 +1,10 @@
+using System.Xml.Serialization;
+
+namespace MELREREN
+{
+    public class informarEstoque
+    {
+        public InformarEstoqueRequest informarEstoqueRequest { get; set; }
+    }
+
+}
