@@ -1,4 +1,4 @@
-using DatabaseAccessLib;
+using DataBaseAccessLib;
 using MELREREN.Entity;
 using MELREREN.Entity.Data;
 using MELREREN.LOG;
@@ -744,8 +744,8 @@ namespace MELREREN
             {
                 if (dtInformarNF.Rows.Count > 0)
                 {
-                    oInformarEstoque.status = dtInformarNF.Rows[0]["status"].ToString();
-                    oInformarEstoque.message = dtInformarNF.Rows[0]["message"].ToString();
+                    oInformarNFDevolucao.status = dtInformarNF.Rows[0]["status"].ToString();
+                    oInformarNFDevolucao.message = dtInformarNF.Rows[0]["message"].ToString();
 
                 }
             }

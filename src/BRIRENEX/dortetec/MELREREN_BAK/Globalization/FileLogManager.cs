@@ -4,7 +4,7 @@ using System.Linq;
 using System.Net;
 using System.Text;
 
-namespace MELREREN
+namespace MELREREN.LOG
 {
     internal class FileLogManager
     {

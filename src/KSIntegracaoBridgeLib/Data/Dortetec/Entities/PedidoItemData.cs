@@ -144,7 +144,7 @@ LEFT JOIN ksItemIsentoFrete AS IIF WITH (NOLOCK) ON	(IIF.itemId	=	I.itemid) WHER
                     throw new Exception(_dba.LastMessage);
 
                 string cmd = @"
-                    UPDATE ksPedidoItemTornetor
+                    UPDATE ksPedidoItemDortetec
                        SET
                           recusado= @recusado,
                           motivoRecusa=@motivoRecusa
