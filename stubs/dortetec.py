@@ -158,6 +158,9 @@ def ok(message):
 class Handler(BaseHTTPRequestHandler):
     protocol_version = 'HTTP/1.1'
 
+    def log_message(self, *args):
+        pass
+
     def do_POST(self):
         body = self.rfile.read(int(self.headers.get('Content-Length', 0)))
         status, ns, op = 200, 'urn:dortetec', 'Fault'

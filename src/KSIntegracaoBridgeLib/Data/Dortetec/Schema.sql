@@ -7,7 +7,7 @@ CREATE TABLE ksParametrosConfig (
 
 CREATE TABLE ksPedidoDortetec (
     pedidoId INT IDENTITY(1,1) NOT NULL PRIMARY KEY,
-    cod_pedido INT NULL,
+    cod_pedido INT NULL UNIQUE,
     cnpj NVARCHAR(20) NULL,
     forma NVARCHAR(50) NULL,
     condicao NVARCHAR(50) NULL,

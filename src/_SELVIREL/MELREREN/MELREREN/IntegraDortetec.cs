@@ -245,6 +245,7 @@ namespace MELREREN
 
                 StreamReader reader = new StreamReader(stream);
                 string responseEntry = reader.ReadToEnd();
+                response.Close();
                 XmlDocument soapEnvelopeXml = new XmlDocument();
                 XDocument doc = XDocument.Parse(responseEntry, LoadOptions.PreserveWhitespace);
                 
@@ -402,6 +403,7 @@ namespace MELREREN
                 StreamReader reader = new StreamReader(stream);
 
                 ResponseEntry = reader.ReadToEnd();
+                response.Close();
 
                 GravaAquivo("PedidoParcial " + id_pedido_parcial.ToString() + " Response= " + ResponseEntry);
 
@@ -673,6 +675,7 @@ namespace MELREREN
 
                 StreamReader reader = new StreamReader(stream);
                 string responseEntry = reader.ReadToEnd();
+                response.Close();
 
                 DataSet ds = new DataSet();
                 ds.ReadXml(new XmlTextReader(new StringReader(responseEntry)) { XmlResolver = null });
@@ -735,6 +738,7 @@ namespace MELREREN
 
             StreamReader reader = new StreamReader(stream);
             string responseEntry = reader.ReadToEnd();
+            response.Close();
 
             DataSet ds = new DataSet();
             ds.ReadXml(new XmlTextReader(new StringReader(responseEntry)) { XmlResolver = null });
@@ -791,6 +795,7 @@ namespace MELREREN
 
             StreamReader reader = new StreamReader(stream);
             string responseEntry = reader.ReadToEnd();
+            response.Close();
 
 
             DataSet ds = new DataSet();
@@ -854,6 +859,7 @@ namespace MELREREN
 
                 StreamReader reader = new StreamReader(stream);
                 string responseEntry = reader.ReadToEnd();
+                response.Close();
 
 
                 DataSet ds = new DataSet();
