@@ -21,6 +21,10 @@ ENVELOPE = ('<?xml version="1.0" encoding="UTF-8"?>\n<SOAP-ENV:Envelope xmlns:SO
             ' SOAP-ENV:encodingStyle="http://schemas.xmlsoap.org/soap/encoding/"><SOAP-ENV:Body>{body}</SOAP-ENV:Body></SOAP-ENV:Envelope>')
 
 
+OPERACOES = ('buscarPedidos', 'aceitarPedido', 'faturarPedido', 'entregarNF', 'cancelarNota', 'NFPedido',
+             'informarNFDevolucao', 'informarEstoque')
+
+
 class Erro(Exception):
     pass
 
@@ -77,10 +81,9 @@ class Marketplace:
                 return self.logar(field(req, 'email'), field(req, 'pwd'))
             if field(req, 'token') not in self.tokens:
                 raise Erro('Token invalido ou expirado')
-            handler = getattr(self, op, None)
-            if handler is None or op.startswith('_'):
+            if op not in OPERACOES:
                 raise Fault('Operacao desconhecida: %s' % op)
-            return handler(req)
+            return getattr(self, op)(req)
 
     def logar(self, email, senha):
         if email not in self.usuarios or self.usuarios[email] != senha:
