@@ -16,9 +16,9 @@ namespace MELREREN
         public static string LOGAMGEN = Caminho("LOG", "Log", @"\{0}\Log_{0}.txt");
         public static string LOGDIRECTORYAMGEN = Caminho("LOGDIRECTORY", "Log", string.Empty);
         public static string LOGDIRECTORYDATEAMGEN = Caminho("LOGDIRECTORYDATE", "Log", @"\{0}");
-        public static string TRACKAMGEN = Caminho("TRACK", "Track", @"\{0}\Track_{0}.txt");
-        public static string TRACKDIRECTORYAMGEN = Caminho("TRACKDIRECTORY", "Track", string.Empty);
-        public static string TRACKDIRECTORYDATEAMGEN = Caminho("TRACKDIRECTORYDATE", "Track", @"\{0}");
+        public static string TRACKAMGEN = IntegraDortetec.TRACK;
+        public static string TRACKDIRECTORYAMGEN = IntegraDortetec.TRACKDIRECTORY;
+        public static string TRACKDIRECTORYDATEAMGEN = IntegraDortetec.TRACKDIRECTORYDATE;
 
         private static string Caminho(string chave, string pasta, string sufixo)
         {
