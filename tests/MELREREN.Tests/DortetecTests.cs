@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -35,6 +36,8 @@ public class DortetecTests
         Assert.Equal("OK", login.status);
         Assert.Matches("^[0-9a-f]{32}$", login.token);
         Assert.NotEqual(token, login.token);
+        Assert.False(ServicePointManager.SecurityProtocol.HasFlag(SecurityProtocolType.Ssl3));
+        Assert.Equal("OK", new IntegraDortetec().Logar("compras@example.com", "Ação&Cia<2026>").status);
 
         IntegraDortetecLogar errado = new IntegraDortetec().Logar("distribuidor@example.com", "errada");
         Assert.Equal("ERRO", errado.status);
@@ -54,6 +57,7 @@ public class DortetecTests
         Assert.Equal("A VISTA", pedido.Condicao_pagamento);
         Assert.Equal("Avenida Brasil", pedido.Endereco.Entrega.Logradouro);
         Assert.Equal("MG", pedido.Endereco.Entrega.Estado);
+        Assert.Equal("30140-071", pedido.Endereco.Entrega.Cep);
         Assert.Equal(new[] { "7891234567895", "7891000100103" }, pedido.Itens.Select(i => i.Ean));
         Assert.Equal(8.99f, pedido.Itens[0].Valor_unitario);
         Assert.Equal(53.94f, pedido.Itens[0].Valor_total.Value, 2);
@@ -83,6 +87,9 @@ public class DortetecTests
         IntegraDortetecAceitarPedido denovo = new IntegraDortetec().AceitarPedido(aceite);
         Assert.Equal("ERRO", denovo.status);
         Assert.Contains("1003 nao encontrado", denovo.message);
+
+        IntegraDortetecAceitarPedido recusa = new IntegraDortetec().AceitarPedido(new IntegraDortetecAceitarPedido { token = token, CodPedido = 1004, Aceite = "N", Motivo = "Preço & prazo não atendidos" });
+        Assert.Equal("Pedido 1004 recusado: Preço & prazo não atendidos", recusa.message);
     }
 
     [Fact]
@@ -188,5 +195,15 @@ public class DortetecTests
 
         string track = File.ReadAllText(string.Format(IntegraDortetec.TRACK, DateTime.Now.ToString("dd-MM-yyyy")));
         Assert.Contains("Json: [" + texto + "]", track);
+    }
+
+    [Fact]
+    public void FileLogManagerGravaExcecaoNuncaLancada()
+    {
+        string texto = "falha " + Guid.NewGuid();
+
+        MELREREN.LOG.FileLogManager.CallLogWriter(new Exception(texto));
+
+        Assert.Contains("Erro Ocorrido: \r\n" + texto, File.ReadAllText(string.Format(Util.LOGAMGEN, DateTime.Now.ToString("dd-MM-yyyy"))));
     }
 }

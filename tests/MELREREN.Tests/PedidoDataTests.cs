@@ -242,13 +242,14 @@ public class PedidoDataTests
     [Fact]
     public void RecusarItem()
     {
-        PedidoData pedido = Gravar(Pedido(2012), new PedidoItemData { Ean = "7891234567895", Quantidade = 6 });
+        PedidoData pedido = Gravar(Pedido(2012), new PedidoItemData { Ean = "7891234567895", Quantidade = 6 }, new PedidoItemData { Ean = "7891000100103", Quantidade = 2 });
 
-        Assert.True(new PedidoItemData { pedidoId = pedido.pedidoId, recusado = true, motivoRecusa = "sem estoque" }.RecusarItem());
+        Assert.True(new PedidoItemData { pedidoId = pedido.pedidoId, Ean = "7891234567895", recusado = true, motivoRecusa = "sem estoque" }.RecusarItem());
 
-        DataRow item = Consultar("SELECT recusado, motivoRecusa FROM ksPedidoItemDortetec WHERE pedidoId = @pedidoId", pedido).Rows[0];
-        Assert.Equal(true, item["recusado"]);
-        Assert.Equal("sem estoque", item["motivoRecusa"]);
+        DataTable itens = Consultar("SELECT ean, recusado, motivoRecusa FROM ksPedidoItemDortetec WHERE pedidoId = @pedidoId ORDER BY ean DESC", pedido);
+        Assert.Equal(true, itens.Rows[0]["recusado"]);
+        Assert.Equal("sem estoque", itens.Rows[0]["motivoRecusa"]);
+        Assert.Equal(DBNull.Value, itens.Rows[1]["recusado"]);
     }
 
     [Fact]

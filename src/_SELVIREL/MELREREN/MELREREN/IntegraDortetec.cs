@@ -110,7 +110,7 @@ namespace MELREREN
             {
 
                 ServicePointManager.Expect100Continue = true;
-                ServicePointManager.SecurityProtocol = SecurityProtocolType.Ssl3 | SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
+                ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
 
                 string retorno = string.Empty;
                 string url = GetParametroValue("DORTETEC_SERVER");
@@ -121,14 +121,14 @@ namespace MELREREN
                                     <soapenv:Header/>
                                     <soapenv:Body>
                                         <ser:logar soapenv:encodingStyle='http://schemas.xmlsoap.org/soap/encoding/'>
-                                            <email xsi:type='xsd:string'>" + Login + @"</email>
-                                            <pwd xsi:type='xsd:string'>" + Senha + @"</pwd>
+                                            <email xsi:type='xsd:string'>" + System.Security.SecurityElement.Escape(Login) + @"</email>
+                                            <pwd xsi:type='xsd:string'>" + System.Security.SecurityElement.Escape(Senha) + @"</pwd>
                                         </ser:logar>
                                     </soapenv:Body>
                                 </soapenv:Envelope>";
 
 
-                ASCIIEncoding encoder = new ASCIIEncoding();
+                UTF8Encoding encoder = new UTF8Encoding();
                 byte[] buffer = encoder.GetBytes(RequestEntry);
 
                 request.Accept = "text/xml";
@@ -209,7 +209,7 @@ namespace MELREREN
             {
 
                 ServicePointManager.Expect100Continue = true;
-                ServicePointManager.SecurityProtocol = SecurityProtocolType.Ssl3 | SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
+                ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
 
                 string retorno = string.Empty;
                 string url = GetParametroValue("DORTETEC_SERVER");
@@ -225,7 +225,7 @@ namespace MELREREN
 
                 HttpWebRequest request = (HttpWebRequest)WebRequest.Create(url);
 
-                ASCIIEncoding encoder = new ASCIIEncoding();
+                UTF8Encoding encoder = new UTF8Encoding();
                 byte[] buffer = encoder.GetBytes(urlRequest);
 
 
@@ -253,12 +253,12 @@ namespace MELREREN
                 doc.Descendants().Attributes().Where(a => a.IsNamespaceDeclaration).Remove();
                 RemoveNamespacePrefix(doc.Root);
                 urlRequest = RemoveAllXmlNamespace(doc.ToString());
-                urlRequest = urlRequest.Replace("nil=\"true\"", "").Replace("type=\"xsd:string\"", "").Replace("type=\"xsd:int\"", "").Replace("type=\"xsd:float\"", "").Replace("\r\n", "").Replace("-", "");
+                urlRequest = urlRequest.Replace("nil=\"true\"", "").Replace("type=\"xsd:string\"", "").Replace("type=\"xsd:int\"", "").Replace("type=\"xsd:float\"", "").Replace("\r\n", "");
 
                 Envelope response_envelope = (Envelope)Deserializar(urlRequest, typeof(Envelope));
 
-                oBuscarPedidos.message = response_envelope.Body.BuscarPedidosResponse.Return.Message.ToString();
-                oBuscarPedidos.status = response_envelope.Body.BuscarPedidosResponse.Return.Status.ToString();
+                oBuscarPedidos.message = response_envelope.Body.BuscarPedidosResponse?.Return?.Message?.ToString();
+                oBuscarPedidos.status = response_envelope.Body.BuscarPedidosResponse?.Return?.Status?.ToString();
                                 
                 oBuscarPedidos.ListPedidos = new List<PedidoData>();
 
@@ -361,7 +361,7 @@ namespace MELREREN
             {
 
                 ServicePointManager.Expect100Continue = true;
-                ServicePointManager.SecurityProtocol = SecurityProtocolType.Ssl3 | SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
+                ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
 
                 string retorno = string.Empty;
                 string url = GetParametroValue("DORTETEC_SERVER");
@@ -382,7 +382,7 @@ namespace MELREREN
                         </soapenv:Envelope>
                         ";
 
-                ASCIIEncoding encoder = new ASCIIEncoding();
+                UTF8Encoding encoder = new UTF8Encoding();
                 byte[] buffer = encoder.GetBytes(RequestEntry);
 
                 GravaAquivo("PedidoParcial " + id_pedido_parcial.ToString() +  " Request= " + (string.IsNullOrEmpty(Token) ? RequestEntry : RequestEntry.Replace(Token, "***")));
@@ -458,7 +458,7 @@ namespace MELREREN
         public IntegraDortetecAceitarPedido AceitarPedido(IntegraDortetecAceitarPedido pedido)
         {
             ServicePointManager.Expect100Continue = true;
-            ServicePointManager.SecurityProtocol = SecurityProtocolType.Ssl3 | SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
+            ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
 
             string retorno = string.Empty;
             string url = GetParametroValue("DORTETEC_SERVER");
@@ -471,7 +471,7 @@ namespace MELREREN
                                      <aceite xsi:type='xsd:string'>" + pedido.Aceite + @"</aceite>
                                      <nro_pedido_distribuidor xsi:type='xsd:int'>" + pedido.NumeroPedidoDistribuidor + @"</nro_pedido_distribuidor>
                                      <previsao_entrega xsi:type='xsd:string'>" + pedido.PrazoEntrega + @"</previsao_entrega>
-                                     <motivo xsi:type='xsd:string'>" + pedido.Motivo + @"</motivo>
+                                     <motivo xsi:type='xsd:string'>" + System.Security.SecurityElement.Escape(pedido.Motivo) + @"</motivo>
                                   </ser:aceitarPedido>
                                </soapenv:Body>
                             </soapenv:Envelope>";
@@ -479,7 +479,7 @@ namespace MELREREN
 
             HttpWebRequest request = (HttpWebRequest)WebRequest.Create(url);
 
-            ASCIIEncoding encoder = new ASCIIEncoding();
+            UTF8Encoding encoder = new UTF8Encoding();
             byte[] buffer = encoder.GetBytes(urlRequest);
 
             request.Method = "POST";
@@ -518,7 +518,7 @@ namespace MELREREN
         public IntegraDortetecEntregarNFResponse EntregarNF(IntegraDortetecEntregarNF nf)
         {
             ServicePointManager.Expect100Continue = true;
-            ServicePointManager.SecurityProtocol = SecurityProtocolType.Ssl3 | SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
+            ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
 
             IntegraDortetecEntregarNFResponse oResponse = new IntegraDortetecEntregarNFResponse();
 
@@ -537,7 +537,7 @@ namespace MELREREN
 
             HttpWebRequest request = (HttpWebRequest)WebRequest.Create(url);
 
-            ASCIIEncoding encoder = new ASCIIEncoding();
+            UTF8Encoding encoder = new UTF8Encoding();
             byte[] buffer = encoder.GetBytes(urlRequest);
 
             request.Method = "POST";
@@ -576,7 +576,7 @@ namespace MELREREN
         public InformarEstoqueResult InformarEstoque(InformarEstoqueRequest InformarEstoque)
         {
             ServicePointManager.Expect100Continue = true;
-            ServicePointManager.SecurityProtocol = SecurityProtocolType.Ssl3 | SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
+            ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
 
             InformarEstoqueResult retorno = new InformarEstoqueResult();
 
@@ -619,7 +619,7 @@ namespace MELREREN
                 string url = GetParametroValue("DORTETEC_SERVER");
 
                 ServicePointManager.Expect100Continue = true;
-                ServicePointManager.SecurityProtocol = SecurityProtocolType.Ssl3 | SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
+                ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
 
                 HttpWebRequest request = (HttpWebRequest)WebRequest.Create(url);
                 string strLstItens = "";
@@ -655,7 +655,7 @@ namespace MELREREN
 
 
 
-                ASCIIEncoding encoder = new ASCIIEncoding();
+                UTF8Encoding encoder = new UTF8Encoding();
                 byte[] buffer = encoder.GetBytes(urlRequest);
 
 
@@ -705,7 +705,7 @@ namespace MELREREN
         {
 
             ServicePointManager.Expect100Continue = true;
-            ServicePointManager.SecurityProtocol = SecurityProtocolType.Ssl3 | SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
+            ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
 
             string retorno = string.Empty;
             string url = GetParametroValue("DORTETEC_SERVER");
@@ -721,7 +721,7 @@ namespace MELREREN
 
             HttpWebRequest request = (HttpWebRequest)WebRequest.Create(url);
 
-            ASCIIEncoding encoder = new ASCIIEncoding();
+            UTF8Encoding encoder = new UTF8Encoding();
             byte[] buffer = encoder.GetBytes(urlRequest);
 
             request.Method = "POST";
@@ -761,7 +761,7 @@ namespace MELREREN
         public IntegraDortetecCancelarNF CancelarNota(string Token, string chave, string numero)
         {
             ServicePointManager.Expect100Continue = true;
-            ServicePointManager.SecurityProtocol = SecurityProtocolType.Ssl3 | SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
+            ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
 
             string retorno = string.Empty;
             string url = GetParametroValue("DORTETEC_SERVER");
@@ -778,7 +778,7 @@ namespace MELREREN
 
             HttpWebRequest request = (HttpWebRequest)WebRequest.Create(url);
 
-            ASCIIEncoding encoder = new ASCIIEncoding();
+            UTF8Encoding encoder = new UTF8Encoding();
             byte[] buffer = encoder.GetBytes(urlRequest);
 
             request.Method = "POST";
@@ -825,7 +825,7 @@ namespace MELREREN
             try
             {
                 ServicePointManager.Expect100Continue = true;
-                ServicePointManager.SecurityProtocol = SecurityProtocolType.Ssl3 | SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
+                ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
 
                 string retorno = string.Empty;
                 string url = GetParametroValue("DORTETEC_SERVER");
@@ -841,7 +841,7 @@ namespace MELREREN
 
                 HttpWebRequest request = (HttpWebRequest)WebRequest.Create(url);
 
-                ASCIIEncoding encoder = new ASCIIEncoding();
+                UTF8Encoding encoder = new UTF8Encoding();
                 byte[] buffer = encoder.GetBytes(urlRequest);
 
                 request.Method = "POST";

@@ -69,9 +69,9 @@ namespace MELREREN.LOG
                     sw.WriteLine(System.Environment.NewLine);
                     sw.WriteLine("IP: [{0}]", string.Join("] IP: [", Dns.GetHostAddresses(Dns.GetHostName()).Cast<IPAddress>().ToList().Where(x => Util.IsEquals(x.AddressFamily.ToString(), new string[] { "InterNetwork" }))));
                     sw.WriteLine(System.Environment.NewLine);
-                    sw.WriteLine("Classe Onde Ocorreu: \r\n" + oEx.TargetSite.DeclaringType.ToString());
+                    sw.WriteLine("Classe Onde Ocorreu: \r\n" + oEx.TargetSite?.DeclaringType?.ToString());
                     sw.WriteLine(System.Environment.NewLine);
-                    sw.WriteLine("Método que Lançou a Exceção: \r\n" + oEx.TargetSite.ToString());
+                    sw.WriteLine("Método que Lançou a Exceção: \r\n" + oEx.TargetSite?.ToString());
                     sw.WriteLine(System.Environment.NewLine);
                     sw.WriteLine("Erro Ocorrido: \r\n" + oEx.Message.ToString());
                     sw.WriteLine(System.Environment.NewLine);

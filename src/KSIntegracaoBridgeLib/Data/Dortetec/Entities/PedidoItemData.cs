@@ -148,7 +148,7 @@ LEFT JOIN ksItemIsentoFrete AS IIF WITH (NOLOCK) ON	(IIF.itemId	=	I.itemid) WHER
                        SET
                           recusado= @recusado,
                           motivoRecusa=@motivoRecusa
-                     WHERE  pedidoId =@pedidoId";
+                     WHERE  pedidoId =@pedidoId AND ean =@Ean";
 
                 if (!_dba.executeNonQuery(cmd, this))
                     throw new Exception(_dba.LastMessage);
