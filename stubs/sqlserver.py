@@ -2,7 +2,8 @@
 """Stand-in for SQL Server (the ERP's and the integration's database), for local runs and tests.
 
 A small TDS 7.4 server on a loopback port: it answers PRELOGIN (no encryption) and LOGIN7, takes SQL
-batches and the sp_executesql RPC that a SqlCommand with parameters sends, and runs the statements on a
+batches, the sp_executesql RPC that a SqlCommand with parameters sends and the begin, commit and rollback
+of a SqlTransaction (the connection holds the database until it ends), and runs the statements on a
 fresh SQLite database, rewriting the T-SQL that the project uses. At start it runs the project's schema
 and then stubs/seed.sql. Usage: sqlserver.py [--port 14330]
 """
@@ -27,7 +28,7 @@ sqlite3.register_converter('BIT', lambda b: bool(int(b)))
 sqlite3.register_converter('DATETIME', lambda b: datetime.datetime.fromisoformat(b.decode()))
 db = sqlite3.connect(':memory:', check_same_thread=False, isolation_level=None,
                      detect_types=sqlite3.PARSE_DECLTYPES)
-lock = threading.Lock()
+lock = threading.RLock()
 
 REWRITES = [
     (r'WITH\s*\(\s*NOLOCK\s*\)|\(\s*NOLOCK\s*\)', ''),
@@ -239,6 +240,8 @@ def rpc(data):
 
 
 class Handler(socketserver.BaseRequestHandler):
+    xact = False
+
     def recv(self, n):
         buf = b''
         while len(buf) < n:
@@ -277,10 +280,28 @@ class Handler(socketserver.BaseRequestHandler):
                     self.send(rpc(data))
                 elif kind == 0x06:
                     self.send(done(DONE, 0x20))
+                elif kind == 0x0E:
+                    self.send(self.transaction(struct.unpack_from('<H', data, struct.unpack('<I', data[:4])[0])[0]))
                 else:
                     self.send(error('pacote TDS nao suportado: 0x%02X' % kind) + done(DONE, DONE_ERROR))
         except ConnectionError:
-            pass
+            if self.xact:
+                self.transaction(8)
+
+    def transaction(self, request):
+        """TM_BEGIN_XACT (5), TM_COMMIT_XACT (7) or TM_ROLLBACK_XACT (8): the ENVCHANGE that tells it."""
+        descriptor = struct.pack('<Q', id(self))
+        if request == 5 and not self.xact:
+            lock.acquire()
+            db.execute('BEGIN')
+            self.xact = True
+            return token(0xE3, b'\x08\x08' + descriptor + b'\x00') + done(DONE, 0)
+        if request in (7, 8) and self.xact:
+            db.execute('COMMIT' if request == 7 else 'ROLLBACK')
+            self.xact = False
+            lock.release()
+            return token(0xE3, bytes([request + 2, 0, 8]) + descriptor) + done(DONE, 0)
+        return error('pedido de transacao nao suportado: %d' % request) + done(DONE, DONE_ERROR)
 
 
 def main():

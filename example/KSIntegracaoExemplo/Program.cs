@@ -2,6 +2,7 @@ using DataBaseAccessLib;
 using MELREREN;
 using MELREREN.Entity.Data;
 using System;
+using System.Data;
 using System.Data.SqlClient;
 
 namespace KSIntegracaoExemplo
@@ -24,37 +25,44 @@ namespace KSIntegracaoExemplo
 
             foreach (PedidoData pedido in busca.ListPedidos)
             {
-                if (pedido.ValidaPedidoCadastrado().Rows.Count > 0)
+                // Um pedido ja gravado que a Dortetec ainda lista como novo nao foi aceito: aceita agora.
+                DataTable cadastrado = pedido.ValidaPedidoCadastrado();
+                if (cadastrado.Rows.Count > 0)
                 {
+                    pedido.pedidoId = Convert.ToInt32(cadastrado.Rows[0]["pedidoId"]);
                     Console.WriteLine("Pedido {0}: ja gravado", pedido.Cod_pedido);
-                    continue;
                 }
-
-                pedido.token = login.token;
-                pedido.pedidoDataCadastro = DateTime.Now;
-                pedido.pedidoStatus = "NOVO";
-
-                DataBaseAccess _dba = new DataBaseAccess();
-                if (!_dba.open())
-                    throw new Exception(_dba.LastMessage);
-                try
+                else
                 {
-                    using (SqlCommand _cmd = _dba.Connection.CreateCommand())
-                    {
-                        pedido.Incluir(_cmd);
-                        Console.WriteLine("Pedido {0} (CNPJ {1}, {2}/{3}): gravado com pedidoId {4}", pedido.Cod_pedido, pedido.Cliente.Cpf_cnpj, pedido.Endereco.Entrega.Cidade, pedido.Endereco.Entrega.Estado, pedido.pedidoId);
+                    pedido.token = login.token;
+                    pedido.pedidoDataCadastro = DateTime.Now;
+                    pedido.pedidoStatus = "NOVO";
 
-                        foreach (PedidoItemData item in pedido.Itens)
+                    DataBaseAccess _dba = new DataBaseAccess();
+                    if (!_dba.open())
+                        throw new Exception(_dba.LastMessage);
+                    try
+                    {
+                        using (SqlCommand _cmd = _dba.Connection.CreateCommand())
                         {
-                            item.pedidoId = pedido.pedidoId;
-                            item.IncluirDortetec(_cmd);
-                            Console.WriteLine("  item {0} {1}: {2} x R$ {3:0.00} = R$ {4:0.00}", item.Ean, item.Nome, item.Quantidade, item.Valor_unitario, item.Valor_total);
+                            // O pedido e seus itens numa transacao: se um item falha, close() desfaz o pedido.
+                            _cmd.Transaction = _dba.Connection.BeginTransaction();
+                            pedido.Incluir(_cmd);
+                            Console.WriteLine("Pedido {0} (CNPJ {1}, {2}/{3}): gravado com pedidoId {4}", pedido.Cod_pedido, pedido.Cliente.Cpf_cnpj, pedido.Endereco.Entrega.Cidade, pedido.Endereco.Entrega.Estado, pedido.pedidoId);
+
+                            foreach (PedidoItemData item in pedido.Itens)
+                            {
+                                item.pedidoId = pedido.pedidoId;
+                                item.IncluirDortetec(_cmd);
+                                Console.WriteLine("  item {0} {1}: {2} x R$ {3:0.00} = R$ {4:0.00}", item.Ean, item.Nome, item.Quantidade, item.Valor_unitario, item.Valor_total);
+                            }
+                            _cmd.Transaction.Commit();
                         }
                     }
-                }
-                finally
-                {
-                    _dba.close();
+                    finally
+                    {
+                        _dba.close();
+                    }
                 }
 
                 IntegraDortetecAceitarPedido aceite = dortetec.AceitarPedido(new IntegraDortetecAceitarPedido()
