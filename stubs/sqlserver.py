@@ -285,6 +285,8 @@ class Handler(socketserver.BaseRequestHandler):
                 else:
                     self.send(error('pacote TDS nao suportado: 0x%02X' % kind) + done(DONE, DONE_ERROR))
         except ConnectionError:
+            pass
+        finally:
             if self.xact:
                 self.transaction(8)
 
