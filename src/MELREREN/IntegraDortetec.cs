@@ -112,7 +112,6 @@ namespace MELREREN
                 ServicePointManager.Expect100Continue = true;
                 ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
 
-                string retorno = string.Empty;
                 string url = GetParametroValue("DORTETEC_SERVER");
 
                 HttpWebRequest request = (HttpWebRequest)WebRequest.Create(url);
@@ -211,7 +210,6 @@ namespace MELREREN
                 ServicePointManager.Expect100Continue = true;
                 ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
 
-                string retorno = string.Empty;
                 string url = GetParametroValue("DORTETEC_SERVER");
 
                 string urlRequest = @"<soapenv:Envelope xmlns:xsi='http://www.w3.org/2001/XMLSchema-instance' xmlns:xsd='http://www.w3.org/2001/XMLSchema' xmlns:soapenv='http://schemas.xmlsoap.org/soap/envelope/' xmlns:ser='http://staging.example/api/server'>
@@ -246,7 +244,6 @@ namespace MELREREN
                 StreamReader reader = new StreamReader(stream);
                 string responseEntry = reader.ReadToEnd();
                 response.Close();
-                XmlDocument soapEnvelopeXml = new XmlDocument();
                 XDocument doc = XDocument.Parse(responseEntry, LoadOptions.PreserveWhitespace);
                 
                 
@@ -257,8 +254,8 @@ namespace MELREREN
 
                 Envelope response_envelope = (Envelope)Deserializar(urlRequest, typeof(Envelope));
 
-                oBuscarPedidos.message = response_envelope.Body.BuscarPedidosResponse?.Return?.Message?.ToString();
-                oBuscarPedidos.status = response_envelope.Body.BuscarPedidosResponse?.Return?.Status?.ToString();
+                oBuscarPedidos.message = response_envelope.Body.BuscarPedidosResponse?.Return?.Message;
+                oBuscarPedidos.status = response_envelope.Body.BuscarPedidosResponse?.Return?.Status;
                                 
                 oBuscarPedidos.ListPedidos = new List<PedidoData>();
 
@@ -280,20 +277,13 @@ namespace MELREREN
                                     {
 
 
-                                        string _Ean = itemBusca.Ean;
-                                        string sku = itemBusca.Sku;
-                                        string _Nome = itemBusca.Nome;
-                                        string _Quantidade = itemBusca.Quantidade;
-                                        string _Valor_unitario = itemBusca.Valor_unitario;
-                                        string _Valor_total = itemBusca.Valor_total;
-
                                         lstItem[i - 1] = new PedidoItemData();
-                                        lstItem[i - 1].Ean = _Ean;
-                                        lstItem[i - 1].Sku = sku;
-                                        lstItem[i - 1].Nome = _Nome;
-                                        lstItem[i - 1].Quantidade = float.Parse(_Quantidade);
-                                        lstItem[i - 1].Valor_unitario = ((float)float.Parse(_Valor_unitario)) / 100;
-                                        lstItem[i - 1].Valor_total = ((float)float.Parse(_Valor_total)) / 100;
+                                        lstItem[i - 1].Ean = itemBusca.Ean;
+                                        lstItem[i - 1].Sku = itemBusca.Sku;
+                                        lstItem[i - 1].Nome = itemBusca.Nome;
+                                        lstItem[i - 1].Quantidade = float.Parse(itemBusca.Quantidade);
+                                        lstItem[i - 1].Valor_unitario = float.Parse(itemBusca.Valor_unitario) / 100;
+                                        lstItem[i - 1].Valor_total = float.Parse(itemBusca.Valor_total) / 100;
 
                                         i = i + 1;
                                         if (i <= item.Itens.Item.Count)
@@ -363,7 +353,6 @@ namespace MELREREN
                 ServicePointManager.Expect100Continue = true;
                 ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
 
-                string retorno = string.Empty;
                 string url = GetParametroValue("DORTETEC_SERVER");
 
                 HttpWebRequest request = (HttpWebRequest)WebRequest.Create(url);
@@ -460,7 +449,6 @@ namespace MELREREN
             ServicePointManager.Expect100Continue = true;
             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
 
-            string retorno = string.Empty;
             string url = GetParametroValue("DORTETEC_SERVER");
             string urlRequest = @"<soapenv:Envelope xmlns:xsi='http://www.w3.org/2001/XMLSchema-instance' xmlns:xsd='http://www.w3.org/2001/XMLSchema' xmlns:soapenv='http://schemas.xmlsoap.org/soap/envelope/' xmlns:ser='http://staging.example/api/server'>
                                <soapenv:Header/>
@@ -584,7 +572,6 @@ namespace MELREREN
             {
                 string endpoint = GetParametroValue("DORTETEC_SERVER").Trim();
                 informarEstoque request = new informarEstoque();
-                request.informarEstoqueRequest = new InformarEstoqueRequest();
                 request.informarEstoqueRequest = InformarEstoque;
 
                 EnvelopeInformarEstoque envelope = new EnvelopeInformarEstoque();
@@ -615,7 +602,6 @@ namespace MELREREN
             try
             {
                 
-                string retorno = string.Empty;
                 string url = GetParametroValue("DORTETEC_SERVER");
 
                 ServicePointManager.Expect100Continue = true;
@@ -707,7 +693,6 @@ namespace MELREREN
             ServicePointManager.Expect100Continue = true;
             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
 
-            string retorno = string.Empty;
             string url = GetParametroValue("DORTETEC_SERVER");
             string urlRequest = @"<soapenv:Envelope xmlns:xsi='http://www.w3.org/2001/XMLSchema-instance' xmlns:xsd='http://www.w3.org/2001/XMLSchema' xmlns:soapenv='http://schemas.xmlsoap.org/soap/envelope/' xmlns:ser='http://staging.example/api/server'>
                        <soapenv:Header/>
@@ -763,7 +748,6 @@ namespace MELREREN
             ServicePointManager.Expect100Continue = true;
             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
 
-            string retorno = string.Empty;
             string url = GetParametroValue("DORTETEC_SERVER");
             string urlRequest = @"<soapenv:Envelope xmlns:xsi='http://www.w3.org/2001/XMLSchema-instance' xmlns:xsd='http://www.w3.org/2001/XMLSchema' xmlns:soapenv='http://schemas.xmlsoap.org/soap/envelope/' xmlns:ser='http://staging.example/api/server'>
                    <soapenv:Header/>
@@ -827,7 +811,6 @@ namespace MELREREN
                 ServicePointManager.Expect100Continue = true;
                 ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
 
-                string retorno = string.Empty;
                 string url = GetParametroValue("DORTETEC_SERVER");
                 string urlRequest = @"<soapenv:Envelope xmlns:xsi='http://www.w3.org/2001/XMLSchema-instance' xmlns:xsd='http://www.w3.org/2001/XMLSchema' xmlns:soapenv='http://schemas.xmlsoap.org/soap/envelope/' xmlns:ser='http://staging.example/api/server'>
                    <soapenv:Header/>
