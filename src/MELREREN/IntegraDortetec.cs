@@ -212,7 +212,7 @@ namespace MELREREN
 
                 string url = GetParametroValue("DORTETEC_SERVER");
 
-                string urlRequest = @"<soapenv:Envelope xmlns:xsi='http://www.w3.org/2001/XMLSchema-instance' xmlns:xsd='http://www.w3.org/2001/XMLSchema' xmlns:soapenv='http://schemas.xmlsoap.org/soap/envelope/' xmlns:ser='http://staging.example/api/server'>
+                string requestEntry = @"<soapenv:Envelope xmlns:xsi='http://www.w3.org/2001/XMLSchema-instance' xmlns:xsd='http://www.w3.org/2001/XMLSchema' xmlns:soapenv='http://schemas.xmlsoap.org/soap/envelope/' xmlns:ser='http://staging.example/api/server'>
                    <soapenv:Header/>
                    <soapenv:Body>
                       <ser:buscarPedidos soapenv:encodingStyle='http://schemas.xmlsoap.org/soap/encoding/'>
@@ -224,7 +224,7 @@ namespace MELREREN
                 HttpWebRequest request = (HttpWebRequest)WebRequest.Create(url);
 
                 UTF8Encoding encoder = new UTF8Encoding();
-                byte[] buffer = encoder.GetBytes(urlRequest);
+                byte[] buffer = encoder.GetBytes(requestEntry);
 
 
 
@@ -249,10 +249,10 @@ namespace MELREREN
                 
                 doc.Descendants().Attributes().Where(a => a.IsNamespaceDeclaration).Remove();
                 RemoveNamespacePrefix(doc.Root);
-                urlRequest = RemoveAllXmlNamespace(doc.ToString());
-                urlRequest = urlRequest.Replace("nil=\"true\"", "").Replace("type=\"xsd:string\"", "").Replace("type=\"xsd:int\"", "").Replace("type=\"xsd:float\"", "").Replace("\r\n", "");
+                responseEntry = RemoveAllXmlNamespace(doc.ToString());
+                responseEntry = responseEntry.Replace("nil=\"true\"", "").Replace("type=\"xsd:string\"", "").Replace("type=\"xsd:int\"", "").Replace("type=\"xsd:float\"", "").Replace("\r\n", "");
 
-                Envelope response_envelope = (Envelope)Deserializar(urlRequest, typeof(Envelope));
+                Envelope response_envelope = (Envelope)Deserializar(responseEntry, typeof(Envelope));
 
                 oBuscarPedidos.message = response_envelope.Body.BuscarPedidosResponse?.Return?.Message;
                 oBuscarPedidos.status = response_envelope.Body.BuscarPedidosResponse?.Return?.Status;
@@ -269,7 +269,7 @@ namespace MELREREN
                             {
                                 foreach (MELREREN.Entity.Item item in response_envelope.Body.BuscarPedidosResponse.Return.Pedidos.Item)
                                 {
-                                    PedidoData IntegraDortetecPedidos = new PedidoData();
+                                    PedidoData pedido = new PedidoData();
 
                                     PedidoItemData[] lstItem = new PedidoItemData[1];
                                     int i = 1;
@@ -290,11 +290,11 @@ namespace MELREREN
                                             Array.Resize(ref lstItem, i);
                                     }
 
-                                    IntegraDortetecPedidos.Cod_pedido = int.Parse(item.Cod_pedido);
-                                    IntegraDortetecPedidos.Condicao_pagamento = item.Condicao;
-                                    IntegraDortetecPedidos.Forma_pagamento = item.Forma;
+                                    pedido.Cod_pedido = int.Parse(item.Cod_pedido);
+                                    pedido.Condicao_pagamento = item.Condicao;
+                                    pedido.Forma_pagamento = item.Forma;
 
-                                    IntegraDortetecPedidos.Endereco = new EnderecosData()
+                                    pedido.Endereco = new EnderecosData()
                                     {
                                         Entrega = new EnderecoData()
                                         {
@@ -308,14 +308,14 @@ namespace MELREREN
                                         }
                                     };
 
-                                    IntegraDortetecPedidos.Cliente = new ClienteData()
+                                    pedido.Cliente = new ClienteData()
                                     {
                                         Cpf_cnpj = item.Cnpj,
                                     };
 
-                                    IntegraDortetecPedidos.Itens = lstItem;
+                                    pedido.Itens = lstItem;
 
-                                    oBuscarPedidos.ListPedidos.Add(IntegraDortetecPedidos);
+                                    oBuscarPedidos.ListPedidos.Add(pedido);
 
 
                                 }
@@ -450,7 +450,7 @@ namespace MELREREN
             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
 
             string url = GetParametroValue("DORTETEC_SERVER");
-            string urlRequest = @"<soapenv:Envelope xmlns:xsi='http://www.w3.org/2001/XMLSchema-instance' xmlns:xsd='http://www.w3.org/2001/XMLSchema' xmlns:soapenv='http://schemas.xmlsoap.org/soap/envelope/' xmlns:ser='http://staging.example/api/server'>
+            string requestEntry = @"<soapenv:Envelope xmlns:xsi='http://www.w3.org/2001/XMLSchema-instance' xmlns:xsd='http://www.w3.org/2001/XMLSchema' xmlns:soapenv='http://schemas.xmlsoap.org/soap/envelope/' xmlns:ser='http://staging.example/api/server'>
                                <soapenv:Header/>
                                <soapenv:Body>
                                   <ser:aceitarPedido soapenv:encodingStyle='http://schemas.xmlsoap.org/soap/encoding/'>
@@ -468,7 +468,7 @@ namespace MELREREN
             HttpWebRequest request = (HttpWebRequest)WebRequest.Create(url);
 
             UTF8Encoding encoder = new UTF8Encoding();
-            byte[] buffer = encoder.GetBytes(urlRequest);
+            byte[] buffer = encoder.GetBytes(requestEntry);
 
             request.Method = "POST";
             request.ContentLength = buffer.Length;
@@ -510,9 +510,9 @@ namespace MELREREN
 
             IntegraDortetecEntregarNFResponse oResponse = new IntegraDortetecEntregarNFResponse();
 
-            string urlResponse = string.Empty;
+            string responseEntry = string.Empty;
             string url = GetParametroValue("DORTETEC_SERVER");
-            string urlRequest = @"<soapenv:Envelope xmlns:xsi='http://www.w3.org/2001/XMLSchema-instance' xmlns:xsd='http://www.w3.org/2001/XMLSchema' xmlns:soapenv='http://schemas.xmlsoap.org/soap/envelope/' xmlns:ser='http://staging.example/api/server'>
+            string requestEntry = @"<soapenv:Envelope xmlns:xsi='http://www.w3.org/2001/XMLSchema-instance' xmlns:xsd='http://www.w3.org/2001/XMLSchema' xmlns:soapenv='http://schemas.xmlsoap.org/soap/envelope/' xmlns:ser='http://staging.example/api/server'>
                        <soapenv:Header/>
                        <soapenv:Body>
                           <ser:entregarNF soapenv:encodingStyle='http://schemas.xmlsoap.org/soap/encoding/'>
@@ -526,7 +526,7 @@ namespace MELREREN
             HttpWebRequest request = (HttpWebRequest)WebRequest.Create(url);
 
             UTF8Encoding encoder = new UTF8Encoding();
-            byte[] buffer = encoder.GetBytes(urlRequest);
+            byte[] buffer = encoder.GetBytes(requestEntry);
 
             request.Method = "POST";
             request.ContentLength = buffer.Length;
@@ -542,11 +542,11 @@ namespace MELREREN
             Stream stream = response.GetResponseStream();
 
             StreamReader reader = new StreamReader(stream);
-            urlResponse = reader.ReadToEnd();
+            responseEntry = reader.ReadToEnd();
             reader.Close();
             stream.Close();
             DataSet ds = new DataSet();
-            ds.ReadXml(new XmlTextReader(new StringReader(urlResponse)) { XmlResolver = null });
+            ds.ReadXml(new XmlTextReader(new StringReader(responseEntry)) { XmlResolver = null });
             DataTable dtEntregaNF = ds.Tables[3];
             if (dtEntregaNF != null)
             {
@@ -624,7 +624,7 @@ namespace MELREREN
                 }
                 
            
-                string urlRequest = @" <soapenv:Envelope xmlns:xsi='http://www.w3.org/2001/XMLSchema-instance' xmlns:xsd='http://www.w3.org/2001/XMLSchema' xmlns:soapenv='http://schemas.xmlsoap.org/soap/envelope/' xmlns:ser='https://production.example/api/server'>
+                string requestEntry = @" <soapenv:Envelope xmlns:xsi='http://www.w3.org/2001/XMLSchema-instance' xmlns:xsd='http://www.w3.org/2001/XMLSchema' xmlns:soapenv='http://schemas.xmlsoap.org/soap/envelope/' xmlns:ser='https://production.example/api/server'>
                                        <soapenv:Header/>
                                        <soapenv:Body>
                                           <ser:informarEstoque soapenv:encodingStyle='http://schemas.xmlsoap.org/soap/encoding/'>
@@ -642,7 +642,7 @@ namespace MELREREN
 
 
                 UTF8Encoding encoder = new UTF8Encoding();
-                byte[] buffer = encoder.GetBytes(urlRequest);
+                byte[] buffer = encoder.GetBytes(requestEntry);
 
 
 
@@ -694,7 +694,7 @@ namespace MELREREN
             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
 
             string url = GetParametroValue("DORTETEC_SERVER");
-            string urlRequest = @"<soapenv:Envelope xmlns:xsi='http://www.w3.org/2001/XMLSchema-instance' xmlns:xsd='http://www.w3.org/2001/XMLSchema' xmlns:soapenv='http://schemas.xmlsoap.org/soap/envelope/' xmlns:ser='http://staging.example/api/server'>
+            string requestEntry = @"<soapenv:Envelope xmlns:xsi='http://www.w3.org/2001/XMLSchema-instance' xmlns:xsd='http://www.w3.org/2001/XMLSchema' xmlns:soapenv='http://schemas.xmlsoap.org/soap/envelope/' xmlns:ser='http://staging.example/api/server'>
                        <soapenv:Header/>
                        <soapenv:Body>
                           <ser:informarNFDevolucao soapenv:encodingStyle='http://schemas.xmlsoap.org/soap/encoding/'>
@@ -707,7 +707,7 @@ namespace MELREREN
             HttpWebRequest request = (HttpWebRequest)WebRequest.Create(url);
 
             UTF8Encoding encoder = new UTF8Encoding();
-            byte[] buffer = encoder.GetBytes(urlRequest);
+            byte[] buffer = encoder.GetBytes(requestEntry);
 
             request.Method = "POST";
             request.ContentLength = buffer.Length;
@@ -749,7 +749,7 @@ namespace MELREREN
             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
 
             string url = GetParametroValue("DORTETEC_SERVER");
-            string urlRequest = @"<soapenv:Envelope xmlns:xsi='http://www.w3.org/2001/XMLSchema-instance' xmlns:xsd='http://www.w3.org/2001/XMLSchema' xmlns:soapenv='http://schemas.xmlsoap.org/soap/envelope/' xmlns:ser='http://staging.example/api/server'>
+            string requestEntry = @"<soapenv:Envelope xmlns:xsi='http://www.w3.org/2001/XMLSchema-instance' xmlns:xsd='http://www.w3.org/2001/XMLSchema' xmlns:soapenv='http://schemas.xmlsoap.org/soap/envelope/' xmlns:ser='http://staging.example/api/server'>
                    <soapenv:Header/>
                    <soapenv:Body>
                       <ser:cancelarNota soapenv:encodingStyle='http://schemas.xmlsoap.org/soap/encoding/'>
@@ -763,7 +763,7 @@ namespace MELREREN
             HttpWebRequest request = (HttpWebRequest)WebRequest.Create(url);
 
             UTF8Encoding encoder = new UTF8Encoding();
-            byte[] buffer = encoder.GetBytes(urlRequest);
+            byte[] buffer = encoder.GetBytes(requestEntry);
 
             request.Method = "POST";
             request.ContentLength = buffer.Length;
@@ -812,7 +812,7 @@ namespace MELREREN
                 ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
 
                 string url = GetParametroValue("DORTETEC_SERVER");
-                string urlRequest = @"<soapenv:Envelope xmlns:xsi='http://www.w3.org/2001/XMLSchema-instance' xmlns:xsd='http://www.w3.org/2001/XMLSchema' xmlns:soapenv='http://schemas.xmlsoap.org/soap/envelope/' xmlns:ser='http://staging.example/api/server'>
+                string requestEntry = @"<soapenv:Envelope xmlns:xsi='http://www.w3.org/2001/XMLSchema-instance' xmlns:xsd='http://www.w3.org/2001/XMLSchema' xmlns:soapenv='http://schemas.xmlsoap.org/soap/envelope/' xmlns:ser='http://staging.example/api/server'>
                    <soapenv:Header/>
                    <soapenv:Body>
                       <ser:NFPedido soapenv:encodingStyle='http://schemas.xmlsoap.org/soap/encoding/'>
@@ -825,7 +825,7 @@ namespace MELREREN
                 HttpWebRequest request = (HttpWebRequest)WebRequest.Create(url);
 
                 UTF8Encoding encoder = new UTF8Encoding();
-                byte[] buffer = encoder.GetBytes(urlRequest);
+                byte[] buffer = encoder.GetBytes(requestEntry);
 
                 request.Method = "POST";
                 request.ContentLength = buffer.Length;
