@@ -67,13 +67,13 @@ namespace MELREREN.LOG
                     sw.WriteLine(System.Environment.NewLine);
                     sw.WriteLine("Log de Erro em " + DateTime.Now.ToString("dd/MM/yyyy HH:mm:ss"));
                     sw.WriteLine(System.Environment.NewLine);
-                    sw.WriteLine("IP: [{0}]", string.Join("] IP: [", Dns.GetHostAddresses(Dns.GetHostName()).Cast<IPAddress>().ToList().Where(x => Util.IsEquals(x.AddressFamily.ToString(), new string[] { "InterNetwork" }))));
+                    sw.WriteLine("IP: [{0}]", string.Join("] IP: [", Dns.GetHostAddresses(Dns.GetHostName()).Where(x => Util.IsEquals(x.AddressFamily.ToString(), new string[] { "InterNetwork" }))));
                     sw.WriteLine(System.Environment.NewLine);
                     sw.WriteLine("Classe Onde Ocorreu: \r\n" + oEx.TargetSite?.DeclaringType?.ToString());
                     sw.WriteLine(System.Environment.NewLine);
                     sw.WriteLine("Método que Lançou a Exceção: \r\n" + oEx.TargetSite?.ToString());
                     sw.WriteLine(System.Environment.NewLine);
-                    sw.WriteLine("Erro Ocorrido: \r\n" + oEx.Message.ToString());
+                    sw.WriteLine("Erro Ocorrido: \r\n" + oEx.Message);
                     sw.WriteLine(System.Environment.NewLine);
                     sw.WriteLine("########################################");
                     sw.Flush();
@@ -105,7 +105,7 @@ namespace MELREREN.LOG
                 using (StreamWriter sw = new StreamWriter(string.Format(Util.TRACKAMGEN, DateTime.Now.ToString("dd-MM-yyyy")), true, Encoding.Default))
                 {
                     sw.WriteLine(string.Format("********************\r\n\r\nHora: [{0:HH:mm:ss}]", DateTime.Now));
-                    sw.WriteLine("\r\nIP: [{0}]", string.Join("] IP: [", Dns.GetHostAddresses(Dns.GetHostName()).Cast<IPAddress>().ToList().Where(x => Util.IsEquals(x.AddressFamily.ToString(), new string[] { "InterNetwork" }))));
+                    sw.WriteLine("\r\nIP: [{0}]", string.Join("] IP: [", Dns.GetHostAddresses(Dns.GetHostName()).Where(x => Util.IsEquals(x.AddressFamily.ToString(), new string[] { "InterNetwork" }))));
                     sw.WriteLine(string.Format("\r\nTrack: [{0}]\r\n", sMessage));
                     sw.Flush();
                 }

@@ -461,9 +461,8 @@ WHERE(PEDA.pedidoAprovado = 1)
         public bool AlterarPedidoAprovacao()
         {
             DataBaseAccess _dba = new DataBaseAccess();
-            var _conn = default(SqlConnection);
-            var _cmd = default(SqlCommand);
-            int status = 0;
+            SqlConnection _conn = null;
+            SqlCommand _cmd = null;
             try
             {
                 string cmd = @"UPDATE ksPedidoDortetec
@@ -502,7 +501,7 @@ WHERE(PEDA.pedidoAprovado = 1)
                     DbType.String;
 
                     _conn.Open();
-                    status = _cmd.ExecuteNonQuery();
+                    _cmd.ExecuteNonQuery();
                 }
                 return true;
             }

@@ -50,22 +50,22 @@ namespace MELREREN.Entity.Data
                 DbType.Int32;
 
                 _comm.Parameters.AddWithValue("@ean", Util.GetDataValue(this.Ean)).DbType =
-                DbType.String; ;
+                DbType.String;
 
                 _comm.Parameters.AddWithValue("@sku", Util.GetDataValue(this.Sku)).DbType =
-                DbType.String; ;
+                DbType.String;
 
                 _comm.Parameters.AddWithValue("@nome", Util.GetDataValue(this.Nome)).DbType =
-                DbType.String; ;
+                DbType.String;
 
                 _comm.Parameters.AddWithValue("@quantidade", Util.GetDataValue(this.Quantidade)).DbType =
-                DbType.Double; ;
+                DbType.Double;
 
                 _comm.Parameters.AddWithValue("@valor_unitario", Util.GetDataValue(this.Valor_unitario)).DbType =
-                DbType.Double; ;
+                DbType.Double;
 
                 _comm.Parameters.AddWithValue("@valor_total", Util.GetDataValue(this.Valor_total)).DbType =
-                DbType.Double; ;
+                DbType.Double;
 
                 _comm.ExecuteNonQuery();
 
