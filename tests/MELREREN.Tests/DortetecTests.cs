@@ -8,7 +8,7 @@ using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
-// Jobs 1 to 12: IntegraDortetec against the Dortetec stand-in, whose URL is read from the database.
+// IntegraDortetec against the Dortetec stand-in, whose URL is read from the database.
 public class DortetecTests
 {
     private readonly IntegraDortetec dortetec = new IntegraDortetec();

@@ -6,7 +6,7 @@ using System.Data.SqlClient;
 using System.Linq;
 using Xunit;
 
-// Jobs 13 to 24: the stored orders, against the SQL Server stand-in. Each test uses its own cod_pedido.
+// The stored orders, against the SQL Server stand-in. Each test uses its own cod_pedido.
 public class PedidoDataTests
 {
     private static int proximoPedidoErp = 500;
